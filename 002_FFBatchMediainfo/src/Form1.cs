@@ -48,27 +48,10 @@ namespace FFBatch_Mediainfo
             this.btn_remove.Text = Properties.Strings.ResourceManager.GetString("remove", CultureInfo.CurrentCulture);
             this.btn_edit_excl.Text = Properties.Strings.ResourceManager.GetString("edit_excl", CultureInfo.CurrentCulture);
             this.chk_dark_mode.Text = Properties.Strings.ResourceManager.GetString("dark_mode", CultureInfo.CurrentCulture);
-            string[] strArray1 = new string[6]
-            {
-        Properties.Strings.ResourceManager.GetString("general", CultureInfo.CurrentCulture),
-        Properties.Strings.ResourceManager.GetString("video", CultureInfo.CurrentCulture),
-        Properties.Strings.ResourceManager.GetString("audio", CultureInfo.CurrentCulture),
-        Properties.Strings.ResourceManager.GetString("text", CultureInfo.CurrentCulture),
-        Properties.Strings.ResourceManager.GetString("menu", CultureInfo.CurrentCulture),
-        Properties.Strings.ResourceManager.GetString("image", CultureInfo.CurrentCulture)
-            };
-            // Invariant keys, matched against mediainfo's section names.
-            string[] strArray2 = new string[6]
-            {
-        "General",
-        "Video",
-        "Audio",
-        "Text",
-        "Menu",
-        "Image"
-            };
-            for (int index = 0; index < strArray2.Length; ++index)
-                this.LB1.Groups.Add(strArray2[index], strArray1[index]);
+            // Invariant keys, matched against mediainfo's section names; the titles are the
+            // texts of the same keys in lower case, as in Form4.
+            foreach (string key in new string[6] { "General", "Video", "Audio", "Text", "Menu", "Image" })
+                this.LB1.Groups.Add(key, Properties.Strings.ResourceManager.GetString(key.ToLowerInvariant(), CultureInfo.CurrentCulture));
             // The exclusion file lives in the profile folder that Program.Main uses.
             string path = File.Exists(Application.StartupPath + "\\portable.ini") ? Application.StartupPath : Path.Combine(Environment.GetEnvironmentVariable("appdata"), "FFMediaInfo");
             Directory.CreateDirectory(path);
