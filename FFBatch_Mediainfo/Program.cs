@@ -27,7 +27,7 @@ namespace FFBatch_Mediainfo
                 ProfileOptimization.StartProfile("FFMediainfo.Startup.Profile");
                 Application.EnableVisualStyles();
                 Application.SetCompatibleTextRenderingDefault(false);
-                Application.Run((Form)new Form1());
+                Application.Run(new Form1());
             }
         }
     }
