@@ -77,11 +77,11 @@ namespace FFBatch_Mediainfo
             process.StartInfo.CreateNoWindow = true;
             process.StartInfo.RedirectStandardOutput = true;
             process.Start();
-            string[] strArray = process.StandardOutput.ReadToEnd().Split(new char[2] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] lines = process.StandardOutput.ReadToEnd().Split(new char[2] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
             process.WaitForExit();
             this.LB1.Items.Clear();
             string category = string.Empty;
-            foreach (string line in strArray)
+            foreach (string line in lines)
             {
                 int index = line.IndexOf(" : ");
                 if (index < 0)
@@ -115,10 +115,10 @@ namespace FFBatch_Mediainfo
             // With nothing selected the file is left untouched.
             if (this.LB1.SelectedItems.Count == 0)
                 return;
-            List<string> stringList = new List<string>();
+            List<string> entries = new List<string>();
             foreach (ListViewItem selectedItem in this.LB1.SelectedItems)
-                stringList.Add(selectedItem.Text + "---" + selectedItem.Tag);
-            File.AppendAllLines(this.rep, stringList);
+                entries.Add(selectedItem.Text + "---" + selectedItem.Tag);
+            File.AppendAllLines(this.rep, entries);
             this.BuildReport(this.media_file);
         }
 

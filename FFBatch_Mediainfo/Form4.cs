@@ -47,7 +47,7 @@ namespace FFBatch_Mediainfo
             this.lbl_title.Text = Properties.Strings.ResourceManager.GetString("excl_list", CultureInfo.CurrentCulture);
             this.LB1.Columns[1].Text = Properties.Strings.ResourceManager.GetString("field", CultureInfo.CurrentCulture);
             this.LB1.Columns[0].Text = Properties.Strings.ResourceManager.GetString("categ", CultureInfo.CurrentCulture);
-            string[] strArray1 = new string[6]
+            string[] group_titles = new string[6]
             {
         Properties.Strings.ResourceManager.GetString("general", CultureInfo.CurrentCulture),
         Properties.Strings.ResourceManager.GetString("video", CultureInfo.CurrentCulture),
@@ -58,7 +58,7 @@ namespace FFBatch_Mediainfo
             };
             // Invariant keys are matched against the file text, so grouping does not depend on the
             // interface language.
-            string[] strArray2 = new string[6]
+            string[] group_keys = new string[6]
             {
         "General",
         "Video",
@@ -67,57 +67,57 @@ namespace FFBatch_Mediainfo
         "Menu",
         "Image"
             };
-            this.LB1.Groups.Add(strArray2[0], strArray1[0]);
-            this.LB1.Groups.Add(strArray2[1], strArray1[1]);
-            this.LB1.Groups.Add(strArray2[2], strArray1[2]);
-            this.LB1.Groups.Add(strArray2[3], strArray1[3]);
-            this.LB1.Groups.Add(strArray2[4], strArray1[4]);
-            this.LB1.Groups.Add(strArray2[4], strArray1[5]);
-            string[] strArray3 = File.ReadAllLines(this.rep);
-            for (int index = 0; index < strArray3.Length; ++index)
+            this.LB1.Groups.Add(group_keys[0], group_titles[0]);
+            this.LB1.Groups.Add(group_keys[1], group_titles[1]);
+            this.LB1.Groups.Add(group_keys[2], group_titles[2]);
+            this.LB1.Groups.Add(group_keys[3], group_titles[3]);
+            this.LB1.Groups.Add(group_keys[4], group_titles[4]);
+            this.LB1.Groups.Add(group_keys[4], group_titles[5]);
+            string[] lines = File.ReadAllLines(this.rep);
+            for (int index = 0; index < lines.Length; ++index)
             {
                 // Lines containing rep_name are skipped and never listed.
-                if (!strArray3[index].Contains(this.rep_name))
+                if (!lines[index].Contains(this.rep_name))
                 {
-                    ListViewItem listViewItem1 = new ListViewItem(strArray3[index]);
+                    ListViewItem item = new ListViewItem(lines[index]);
                     // Each line is expected as "field---category": "Bitrate---Video" shows Video
                     // in column 0 and Bitrate in column 1. A line without "---" makes the second
                     // Substring throw.
-                    listViewItem1.Text = strArray3[index].Substring(strArray3[index].IndexOf("---") + 3, strArray3[index].Length - strArray3[index].IndexOf("---") - 3);
-                    listViewItem1.SubItems.Add(strArray3[index].Substring(0, strArray3[index].IndexOf("---")));
-                    this.LB1.Items.Add(listViewItem1);
-                    listViewItem1.UseItemStyleForSubItems = false;
+                    item.Text = lines[index].Substring(lines[index].IndexOf("---") + 3, lines[index].Length - lines[index].IndexOf("---") - 3);
+                    item.SubItems.Add(lines[index].Substring(0, lines[index].IndexOf("---")));
+                    this.LB1.Items.Add(item);
+                    item.UseItemStyleForSubItems = false;
                     // A category matching none of the six keys leaves the item ungrouped and
                     // without an icon.
-                    if (listViewItem1.Text == strArray2[0])
+                    if (item.Text == group_keys[0])
                     {
-                        listViewItem1.ImageIndex = 2;
-                        listViewItem1.Group = this.LB1.Groups[0];
+                        item.ImageIndex = 2;
+                        item.Group = this.LB1.Groups[0];
                     }
-                    if (listViewItem1.Text == strArray2[1])
+                    if (item.Text == group_keys[1])
                     {
-                        listViewItem1.Group = this.LB1.Groups[1];
-                        listViewItem1.ImageIndex = 0;
+                        item.Group = this.LB1.Groups[1];
+                        item.ImageIndex = 0;
                     }
-                    if (listViewItem1.Text == strArray2[2])
+                    if (item.Text == group_keys[2])
                     {
-                        listViewItem1.Group = this.LB1.Groups[2];
-                        listViewItem1.ImageIndex = 1;
+                        item.Group = this.LB1.Groups[2];
+                        item.ImageIndex = 1;
                     }
-                    if (listViewItem1.Text == strArray2[3])
+                    if (item.Text == group_keys[3])
                     {
-                        listViewItem1.Group = this.LB1.Groups[3];
-                        listViewItem1.ImageIndex = 5;
+                        item.Group = this.LB1.Groups[3];
+                        item.ImageIndex = 5;
                     }
-                    if (listViewItem1.Text == strArray2[4])
+                    if (item.Text == group_keys[4])
                     {
-                        listViewItem1.ImageIndex = 6;
-                        listViewItem1.Group = this.LB1.Groups[4];
+                        item.ImageIndex = 6;
+                        item.Group = this.LB1.Groups[4];
                     }
-                    if (listViewItem1.Text == strArray2[5])
+                    if (item.Text == group_keys[5])
                     {
-                        listViewItem1.ImageIndex = 4;
-                        listViewItem1.Group = this.LB1.Groups[5];
+                        item.ImageIndex = 4;
+                        item.Group = this.LB1.Groups[5];
                     }
                 }
             }
@@ -137,25 +137,25 @@ namespace FFBatch_Mediainfo
             if (this.LB1.CheckedItems.Count == 0)
                 return;
             this.cancel = false;
-            List<string> stringList = new List<string>();
+            List<string> lines = new List<string>();
             // The whole file is read into memory first, because WriteAllLines then reopens and
             // overwrites the same path.
-            foreach (string readLine in File.ReadLines(this.rep))
-                stringList.Add(readLine);
+            foreach (string line in File.ReadLines(this.rep))
+                lines.Add(line);
             foreach (ListViewItem checkedItem in this.LB1.CheckedItems)
             {
                 // Rebuilds the exact file line, so it must mirror the split done on load or no
                 // line will match.
-                string str = checkedItem.SubItems[1].Text + "---" + checkedItem.Text;
+                string entry = checkedItem.SubItems[1].Text + "---" + checkedItem.Text;
                 this.LB1.Items.Remove(checkedItem);
                 // Index 0 is never compared, so the first line of the file is always kept.
-                for (int index = 1; index < stringList.Count; ++index)
+                for (int index = 1; index < lines.Count; ++index)
                 {
-                    if (stringList[index] == str)
-                        stringList.RemoveAt(index);
+                    if (lines[index] == entry)
+                        lines.RemoveAt(index);
                 }
             }
-            File.WriteAllLines(this.rep, stringList);
+            File.WriteAllLines(this.rep, lines);
             this.Close();
         }
 
