@@ -13,12 +13,12 @@ using Xunit;
 
 namespace FFBatch_Mediainfo.Tests
 {
-    public class JobTests : IDisposable
+    public class ProgramTests : IDisposable
     {
         private readonly string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
         private Form1 form1;
 
-        public JobTests() => Directory.CreateDirectory(this.dir);
+        public ProgramTests() => Directory.CreateDirectory(this.dir);
 
         public void Dispose()
         {
@@ -26,8 +26,8 @@ namespace FFBatch_Mediainfo.Tests
             Directory.Delete(this.dir, true);
         }
 
-        // Job 1: Program.Main, started as a user starts it, opens Form1, which creates the
-        // exclusion file in the profile folder.
+        // Program.Main, started as a user starts it, opens Form1, which creates the exclusion
+        // file in the profile folder.
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
@@ -57,7 +57,6 @@ namespace FFBatch_Mediainfo.Tests
             Assert.Equal(new[] { "Excluded report fields" }, File.ReadAllLines(expected));
         }
 
-        // Job 2.
         [Fact]
         public void Report_lists_fields_by_category()
         {
@@ -66,7 +65,6 @@ namespace FFBatch_Mediainfo.Tests
             Assert.Equal("PCM", this.Find("Format", "Audio").SubItems[1].Text);
         }
 
-        // Job 3.
         [Fact]
         public void Remove_hides_selected_fields()
         {
@@ -83,7 +81,7 @@ namespace FFBatch_Mediainfo.Tests
             Assert.NotNull(this.Find("Duration", "Audio"));
         }
 
-        // Job 4, through Form1's Edit exclusions button, with dark mode on.
+        // Through Form1's Edit exclusions button, with dark mode on.
         [Fact]
         public void Include_selected_rewrites_file_and_report_shows_fields_again()
         {
@@ -130,7 +128,6 @@ namespace FFBatch_Mediainfo.Tests
             Assert.Equal(lines, File.ReadAllLines(this.form1.rep));
         }
 
-        // Jobs 5 and 6.
         [Theory]
         [InlineData(typeof(Properties.Strings))]
         [InlineData(typeof(FFBatch.Properties.Strings2))]
