@@ -92,12 +92,12 @@ namespace FFBatch_Mediainfo
                 string field = line.Substring(0, index).Trim();
                 if (excluded.Contains(field + "---" + category))
                     continue;
-                ListViewItem listViewItem = new ListViewItem(field);
-                listViewItem.SubItems.Add(line.Substring(index + 3).Trim());
-                listViewItem.Tag = category;
+                ListViewItem item = new ListViewItem(field);
+                item.SubItems.Add(line.Substring(index + 3).Trim());
+                item.Tag = category;
                 // A category matching none of the six keys leaves the item ungrouped.
-                listViewItem.Group = this.LB1.Groups[category];
-                this.LB1.Items.Add(listViewItem);
+                item.Group = this.LB1.Groups[category];
+                this.LB1.Items.Add(item);
             }
         }
 
